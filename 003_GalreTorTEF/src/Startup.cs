@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Cors.Infrastructure;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.DependencyInjection;
+using GalreTor.TEF.WebApi;
+using Swashbuckle.AspNetCore.Swagger;
+
+namespace GalreTor.TEF
+{
+    public class Startup
+    {
+        public Startup(Microsoft.Extensions.Configuration.IConfiguration configuration)
+        {
+            Configuration = configuration;
+        }
+
+        public Microsoft.Extensions.Configuration.IConfiguration Configuration { get; }
+
+        // This method gets called by the runtime. Use this method to add services to the container.
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddSwaggerGen(c =>
+            {
+                c.SwaggerDoc("v1", new Info { Version = "v1", Title = "GALRETOR - TEF API", Description = "Api de integração tef" });
+
+                c.AddSecurityDefinition("Bearer", new ApiKeyScheme
+                {
+                    In = "header",
+                    Description = "Please enter into field the word 'Bearer' following by space and JWT",
+                    Name = "Authorization",
+                    Type = "apiKey"
+                });
+
+                c.AddSecurityRequirement(new Dictionary<string, IEnumerable<string>> {
+                    { "Bearer", Enumerable.Empty<string>() },
+                });
+
+                c.DescribeAllEnumsAsStrings();
+
+                var filePath = Path.Combine(Directory.GetCurrentDirectory(),
+                                    Assembly.GetEntryAssembly().GetName().Name + ".xml");
+                c.IncludeXmlComments(filePath);
+
+            });
+
+            services.AddSignalR();
+            services.AddCors(options =>
+            {
+                options.AddPolicy("SomePolicy", builder =>
+                {
+                    builder.AllowAnyMethod()
+                    .AllowAnyHeader()
+                    .SetIsOriginAllowed(_ => true)
+                    .AllowCredentials();
+                });
+            });
+
+            services.AddMvc();
+        }
+
+        // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
+        public void Configure(IApplicationBuilder app, IHostingEnvironment env, IServiceProvider serviceProvider)
+        {
+            app.UseCors("SomePolicy");
+
+            if (env.IsDevelopment())
+            {
+                app.UseDeveloperExceptionPage();
+            }
+
+            app.UseDeveloperExceptionPage();
+
+            app.UseSwagger();
+            app.UseSwaggerUI(c =>
+            {
+                c.SwaggerEndpoint("/swagger/v1/swagger.json", "GALRETOR - TEF API");
+                c.RoutePrefix = string.Empty;
+            });
+
+            app.UseSignalR(routes =>
+            {
+                routes.MapHub<TefHub>("/tef");
+            });
+
+            app.UseMvc();
+            TefFactory.context = serviceProvider.GetRequiredService<IHubContext<TefHub>>();
+            TefFactory.Service.Autenticar();
+            Console.Write("INICIALIZANDO GPPLUS AGUARDE!");
+            while (!TefFactory.Service.Iniciado)
+            {
+                Console.Write(".");                
+                System.Threading.Thread.Sleep(15000);
+                TefFactory.Service.Autenticar();
+            }
+            Program.Hide();
+        }
+    }
+}
