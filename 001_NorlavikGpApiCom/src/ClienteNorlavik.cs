@@ -469,7 +469,7 @@ namespace Norlavik.Gp.Api.Com
         {
             Process[] processList = Process.GetProcesses();
 
-            return Array.Exists(processList, p => p.ProcessName.ToLower().StartsWith("capptagpplus"));
+            return Array.Exists(processList, p => p.ProcessName.ToLower().StartsWith("norlavikgpplus"));
         }
     }
 }

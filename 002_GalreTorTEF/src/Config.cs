@@ -289,7 +289,7 @@ namespace GalreTor.TEF {
         /// </summary>
         public int TipoParcelamento { get => 2; set => this.tipoParcelamento = value; }
         public int QuantidadeParcelas { get; set; }
-        public static implicit operator DetalhesCredito(Norlavik.Gp.Api.Com.Model.DetalhesCredito detalhe) {
+        public static implicit operator DetalhesCredito(global::Norlavik.Gp.Api.Com.Model.DetalhesCredito detalhe) {
             return new DetalhesCredito()
             {
                 QuantidadeParcelas = detalhe.QuantidadeParcelas,
@@ -298,9 +298,9 @@ namespace GalreTor.TEF {
             };
         }
 
-        public static implicit operator Norlavik.Gp.Api.Com.Model.DetalhesCredito(DetalhesCredito detalhe)
+        public static implicit operator global::Norlavik.Gp.Api.Com.Model.DetalhesCredito(DetalhesCredito detalhe)
         {
-            return new Norlavik.Gp.Api.Com.Model.DetalhesCredito()
+            return new global::Norlavik.Gp.Api.Com.Model.DetalhesCredito()
             {
                 QuantidadeParcelas = detalhe.QuantidadeParcelas,
                 TipoParcelamento = detalhe.TipoParcelamento,

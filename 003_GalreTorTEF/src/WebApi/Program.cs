@@ -11,6 +11,8 @@ using AutoUpdaterDotNET;
 using Microsoft.AspNetCore;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
+using ConfigurationBuilder = Microsoft.Extensions.Configuration.ConfigurationBuilder;
+using ConfigurationManager = System.Configuration.ConfigurationManager;
 
 namespace GalreTor.TEF.WebApi
 {

@@ -1,0 +1,93 @@
+using System;
+
+namespace GalreTor.TEF
+{
+    /// <summary>
+    /// What every provider shares: the state that TefService reads, the reports through Base and
+    /// the back-office posting of an approved payment. The configuration is the one of Base, so
+    /// that SaveConfig and the hub reach the provider too.
+    /// </summary>
+    public abstract class TefProvedor : ITefService
+    {
+        public TefConfiguracao Configuracao
+        {
+            get { return this.Base.Configuracao; }
+            set { }
+        }
+
+        public IProgress<Resposta> progress { get; set; }
+        public bool Processando { get; set; }
+        public bool Autenticado { get; set; }
+        public bool Iniciado { get; set; }
+        public TefService Base { get; set; }
+
+        public abstract Resposta Autenticar();
+        public abstract Resposta Receber(Pagamento pagamento);
+        public abstract Resposta Cancelar(string numeroControle, string codigoLancamento, string caixaResumo);
+        public abstract Resposta Comprovante(string numeroControle);
+        public abstract Resposta ResolverParametro(string value);
+        public abstract Resposta ResolverPagamento(bool confirma);
+
+        public void Report(Resposta resposta)
+        {
+            this.Base.Report(resposta);
+        }
+
+        public void Log(object mensagem, log4net.Core.Level level, Exception ex)
+        {
+            this.Base.Log(mensagem, level, ex);
+        }
+
+        public Resposta UltimaAprovada()
+        {
+            return this.Base.UltimaAprovada();
+        }
+
+        public virtual void Dispose()
+        {
+        }
+
+        protected Resposta Resultado(int codigo, string mensagem)
+        {
+            return new Resposta { Codigo = codigo, Mensagem = mensagem, Autenticado = this.Autenticado, Iniciado = this.Iniciado };
+        }
+
+        /// <summary>
+        /// The last answer of an operation becomes the service's UltimaRespota, which TefService
+        /// then reports and records.
+        /// </summary>
+        protected Resposta Concluir(Resposta resposta)
+        {
+            this.Base.UltimaRespota = resposta;
+            return resposta;
+        }
+
+        /// <summary>
+        /// Posts the approved payment to the back office and keeps it as the last approval.
+        /// </summary>
+        protected Resposta Aprovar(Pagamento pagamento, RespostaOperacaoAprovada aprovada, string mensagem)
+        {
+            aprovada.Pagamento = pagamento;
+            var resposta = this.Resultado(0, mensagem);
+            resposta.Aprovada = aprovada;
+            resposta.Result = new ApiTefClient(this.Configuracao.TagOneUrl).LancarTef(new PagamentoTef
+            {
+                CodigoEstacao = this.Configuracao.CodigoEstacao ?? 0,
+                CodigoPessoa = pagamento.CodigoPessoa,
+                Valor = pagamento.Valor,
+                Bandeira = aprovada.NomeBandeiraCartao,
+                TransacaoParcelada = pagamento.Credito?.TransacaoParcelada ?? false,
+                QuantidadeParcelas = pagamento.Credito?.QuantidadeParcelas ?? 1,
+                Controle = aprovada.NumeroControle,
+                NSU = aprovada.NsuAdquirente,
+                RecebimentoParcela = pagamento.RecebimentoParcela,
+                DataHora = DateTime.Now.ToString("s"),
+                IdTerminal = this.Configuracao.PDV,
+                NumeroCartao = aprovada.NumeroCartaoCliente,
+                Autorizacao = aprovada.CodigoAutorizacaoAdquirente
+            });
+            this.Base.Resposta = resposta;
+            return this.Concluir(resposta);
+        }
+    }
+}
