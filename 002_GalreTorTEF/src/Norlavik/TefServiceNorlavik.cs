@@ -27,10 +27,9 @@ namespace GalreTor.TEFNorlavik
 
         public override Resposta Receber(Pagamento pagamento)
         {
-            global::Norlavik.Gp.Api.Com.Model.DetalhesCredito credito = pagamento.Credito;
-            var codigo = credito == null
+            var codigo = pagamento.Credito == null
                 ? this.cliente.PagamentoDebito(pagamento.Valor)
-                : this.cliente.PagamentoCredito(pagamento.Valor, credito);
+                : this.cliente.PagamentoCredito(pagamento.Valor, (global::Norlavik.Gp.Api.Com.Model.DetalhesCredito)pagamento.Credito);
             if (codigo != (int)ResponseCode.Success)
             {
                 return this.Concluir(this.Resultado(codigo));
