@@ -127,6 +127,7 @@ namespace NorlavikGpPlus
         private readonly List<Transacao> pendentes = new List<Transacao>();
         private readonly BlockingCollection<JObject> respostas = new BlockingCollection<JObject>();
         private bool autenticado;
+        private volatile bool perguntando;
 
         public Sessao(Gerenciador gerenciador, NamedPipeConnection<string, string> conexao)
         {
@@ -180,7 +181,10 @@ namespace NorlavikGpPlus
                     this.Finalizar((int)requisicao["action"]);
                     break;
                 case 7:
-                    this.respostas.Add(detalhes);
+                    if (this.perguntando)
+                    {
+                        this.respostas.Add(detalhes);
+                    }
                     break;
                 case 6:
                     this.LerPinpad((int)detalhes["pinpadInput"]);
@@ -205,8 +209,10 @@ namespace NorlavikGpPlus
             this.Passo("INSIRA OU PASSE O CARTÃO");
             if (tipo == 1)
             {
+                this.perguntando = true;
                 this.Enviar(4, new { Texto = string.Format(new CultureInfo("pt-BR"), "CONFIRMA CRÉDITO DE R$ {0:N2} EM {1}X? 1-SIM 2-NÃO", valor, parcelas) });
                 var resposta = this.respostas.Take();
+                this.perguntando = false;
                 if ((int)resposta["action"] != 1 || (string)resposta["parameter"] != "1")
                 {
                     this.Recusar(CANCELADA, "OPERAÇÃO CANCELADA");

@@ -62,8 +62,8 @@ namespace Norlavik.Gp.Api.Com.NamedPipe
 
         internal IIteracaoTef WriteAndWaitResult(string message)
         {
-            this.Write(message);
             this.waitHandle.Reset();
+            this.Write(message);
 
             // Waits with no timeout until a non-blank reply has been deserialized.
             this.waitHandle.WaitOne();
