@@ -3,11 +3,7 @@
 # runs the program from its output folder inside a virtual display.
 set -eu
 cd "$(dirname "$0")"
-if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
-    apt-get update -qq
-    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete xvfb xauth
-fi
-dotnet build GalreTor.TEF.sln
+bash build.sh
 stubs/NorlavikGpPlus/bin/Debug/net10.0/NorlavikGpPlus < /dev/null &
 stubs/TagOne/bin/Debug/net10.0/TagOne &
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
