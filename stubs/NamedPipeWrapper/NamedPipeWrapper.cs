@@ -124,9 +124,11 @@ namespace NamedPipeWrapper
 
         public void PushMessage(TReadWrite message)
         {
+            NamedPipeConnection<TReadWrite, TReadWrite> current;
             lock (this.pending)
             {
-                if (this.connection == null)
+                current = this.connection;
+                if (current == null)
                 {
                     this.pending.Enqueue(message);
                     return;
@@ -135,7 +137,7 @@ namespace NamedPipeWrapper
 
             try
             {
-                this.connection.Write(message);
+                current.Write(message);
             }
             catch (Exception ex)
             {
