@@ -9,6 +9,11 @@ namespace GalreTor.TEF
     /// </summary>
     public abstract class TefProvedor : ITefService
     {
+        /// <summary>
+        /// The approved payment that waits for ResolverPagamento.
+        /// </summary>
+        protected Resposta pendente;
+
         public TefConfiguracao Configuracao
         {
             get { return this.Base.Configuracao; }
@@ -53,13 +58,41 @@ namespace GalreTor.TEF
         }
 
         /// <summary>
-        /// The last answer of an operation becomes the service's UltimaRespota, which TefService
-        /// then reports and records.
+        /// A copy of the last answer of an operation becomes the service's UltimaRespota, which
+        /// TefService then reports and records; its getter puts the persisted approval in that
+        /// copy, so the answer returned keeps its own approval.
         /// </summary>
         protected Resposta Concluir(Resposta resposta)
         {
-            this.Base.UltimaRespota = resposta;
+            this.Base.UltimaRespota = new Resposta
+            {
+                Codigo = resposta.Codigo,
+                Mensagem = resposta.Mensagem,
+                RespostaRequerida = resposta.RespostaRequerida,
+                Result = resposta.Result,
+                Aprovada = resposta.Aprovada,
+                Pendente = resposta.Pendente
+            };
             return resposta;
+        }
+
+        /// <summary>
+        /// Once the provider confirmed or undid the payment that waits for ResolverPagamento, this
+        /// keeps it as the last approval; an undone payment is deleted from the back office as well.
+        /// </summary>
+        protected void Resolver(bool confirma, bool resolvido)
+        {
+            var lancamento = this.pendente?.Result?.Lancamento;
+            if (this.pendente != null && resolvido)
+            {
+                this.pendente.Aprovada.Confirmada = confirma;
+                this.Base.Resposta = this.pendente;
+                if (!confirma && lancamento != null)
+                {
+                    new ApiTefClient(this.Configuracao.TagOneUrl).CancelarTef(lancamento.CodigoLancamento, lancamento.CodigoCaixaResumo, true);
+                }
+                this.pendente = null;
+            }
         }
 
         /// <summary>
@@ -87,6 +120,7 @@ namespace GalreTor.TEF
                 Autorizacao = aprovada.CodigoAutorizacaoAdquirente
             });
             this.Base.Resposta = resposta;
+            this.pendente = resposta;
             return this.Concluir(resposta);
         }
     }

@@ -64,9 +64,9 @@ namespace GalreTor.TEF.Tests
             Assert.Contains(this.relatorio, r => r.Mensagem == "DIGITE A SENHA");
             Assert.Equal(aprovada.Aprovada.NumeroControle, aprovada.Result.Lancamento.TefControle);
             Assert.Equal(12.34m, aprovada.Result.Lancamento.ValorLancamento);
-            Assert.Same(aprovada, service.UltimaRespota);
+            Assert.Same(aprovada.Aprovada, service.UltimaRespota.Aprovada);
 
-            Assert.Same(aprovada, service.ResolverPagamento(true));
+            Assert.Same(aprovada.Aprovada, service.ResolverPagamento(true).Aprovada);
             Assert.Contains(Pendentes(service), l => l.CodigoLancamento == aprovada.Result.Lancamento.CodigoLancamento);
             var ultima = new TefService().UltimaAprovada();
             Assert.Equal(aprovada.Aprovada.NumeroControle, ultima.Aprovada.NumeroControle);
@@ -102,6 +102,8 @@ namespace GalreTor.TEF.Tests
             var lancamento = aprovada.Result.Lancamento;
             var cancelamento = service.Cancelar(aprovada.Aprovada.NumeroControle, lancamento.CodigoLancamento, CAIXA);
             Assert.Equal(0, cancelamento.Codigo);
+            Assert.NotEqual(aprovada.Aprovada.NumeroControle, cancelamento.Aprovada.NumeroControle);
+            Assert.Contains("CANCELAMENTO", cancelamento.Aprovada.CupomCliente);
             Assert.Equal(2, cancelamento.Result.Lancamento.CodigoSituacaoTef);
             Assert.DoesNotContain(Pendentes(service), l => l.CodigoLancamento == lancamento.CodigoLancamento);
         }
@@ -110,11 +112,14 @@ namespace GalreTor.TEF.Tests
         public void Recusas_chegam_com_codigo_e_mensagem()
         {
             var service = this.Criar();
+            Receber(service, 5);
+            service.ResolverPagamento(true);
             var recebimento = Task.Run(() => Receber(service, 10, 2));
             SpinWait.SpinUntil(() => service.UltimaRespota?.RespostaRequerida == true, 10000);
             service.ResolverParametro("2");
             Assert.Equal(8, recebimento.Result.Codigo);
             Assert.Equal("OPERAÇÃO CANCELADA", recebimento.Result.Mensagem);
+            Assert.Null(recebimento.Result.Aprovada);
 
             Assert.Equal("TRANSAÇÃO NÃO ENCONTRADA", service.Comprovante("0").Mensagem);
             var cancelamento = new ApiTefClient(TAGONE).CancelarTef("999", CAIXA);
@@ -157,8 +162,15 @@ namespace GalreTor.TEF.Tests
             Assert.Equal(aprovada.Aprovada.CupomCliente, service.Comprovante(aprovada.Aprovada.NumeroControle).Aprovada.CupomCliente);
             var cancelamento = service.Cancelar(aprovada.Aprovada.NumeroControle, aprovada.Result.Lancamento.CodigoLancamento, CAIXA);
             Assert.Equal(0, cancelamento.Codigo);
+            Assert.Contains("CANCELAMENTO", cancelamento.Aprovada.CupomCliente);
             Assert.Equal(2, cancelamento.Result.Lancamento.CodigoSituacaoTef);
             Assert.Equal(-2022, service.Cancelar(aprovada.Aprovada.NumeroControle, "0", CAIXA).Codigo);
+
+            var desfeita = Receber(service, 30);
+            var codigoLancamento = desfeita.Result.Lancamento.CodigoLancamento;
+            service.ResolverPagamento(false);
+            Assert.DoesNotContain(Pendentes(service), l => l.CodigoLancamento == codigoLancamento);
+            Assert.Equal(-2022, service.Cancelar(desfeita.Aprovada.NumeroControle, "0", CAIXA).Codigo);
         }
 
         [Fact]

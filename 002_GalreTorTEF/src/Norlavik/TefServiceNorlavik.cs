@@ -15,7 +15,6 @@ namespace GalreTor.TEFNorlavik
         private const int INTERVALO_ITERACAO = 100;
 
         private readonly ClienteNorlavik cliente = new ClienteNorlavik();
-        private Resposta pendente;
 
         public override Resposta Autenticar()
         {
@@ -41,8 +40,7 @@ namespace GalreTor.TEFNorlavik
                 return this.Concluir(resposta);
             }
 
-            this.pendente = this.Aprovar(pagamento, resposta.Aprovada, resposta.Mensagem);
-            return this.pendente;
+            return this.Aprovar(pagamento, resposta.Aprovada, resposta.Mensagem);
         }
 
         public override Resposta ResolverParametro(string value)
@@ -50,23 +48,10 @@ namespace GalreTor.TEFNorlavik
             return this.Resultado(this.cliente.EnviarParametro(value, (int)OperationAction.Confirm));
         }
 
-        /// <summary>
-        /// An undone payment is deleted from the back office as well.
-        /// </summary>
         public override Resposta ResolverPagamento(bool confirma)
         {
             var codigo = confirma ? this.cliente.ConfirmarPagamentos() : this.cliente.DesfazerPagamentos();
-            var lancamento = this.pendente?.Result?.Lancamento;
-            if (this.pendente != null && codigo == (int)ResponseCode.Success)
-            {
-                this.pendente.Aprovada.Confirmada = confirma;
-                this.Base.Resposta = this.pendente;
-                if (!confirma && lancamento != null)
-                {
-                    new ApiTefClient(this.Configuracao.TagOneUrl).CancelarTef(lancamento.CodigoLancamento, lancamento.CodigoCaixaResumo, true);
-                }
-                this.pendente = null;
-            }
+            this.Resolver(confirma, codigo == (int)ResponseCode.Success);
             return this.Resultado(codigo);
         }
 

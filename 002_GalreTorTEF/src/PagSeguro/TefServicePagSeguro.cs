@@ -7,7 +7,7 @@ namespace GalreTor.TEFPagSeguro
 {
     /// <summary>
     /// Provider through the PagSeguro pinpad on Configuracao.PortaCom. The pinpad asks nothing
-    /// during a payment and its payments are final.
+    /// during a payment.
     /// </summary>
     public class TefServicePagSeguro : TefProvedor
     {
@@ -58,9 +58,14 @@ namespace GalreTor.TEFPagSeguro
             return this.Resultado(Pinpad.OK);
         }
 
+        /// <summary>
+        /// Undoing voids on the pinpad the payment not yet confirmed.
+        /// </summary>
         public override Resposta ResolverPagamento(bool confirma)
         {
-            return this.Resultado(Pinpad.OK);
+            var codigo = confirma || this.pendente == null ? Pinpad.OK : this.pinpad.Estornar(this.pendente.Aprovada.NumeroControle, out _);
+            this.Resolver(confirma, codigo == Pinpad.OK);
+            return this.Resultado(codigo);
         }
 
         private Resposta Resultado(int codigo, TransacaoPinpad transacao = null)
