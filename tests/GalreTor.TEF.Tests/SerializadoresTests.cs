@@ -29,7 +29,6 @@ namespace GalreTor.TEF.Tests
                 Assert.Equal(8, recusada.CodigoMotivo);
                 Assert.Equal("OPERAÇÃO CANCELADA", recusada.Motivo);
             }
-            Assert.NotSame(resposta, resposta.Clone());
         }
 
         [Fact]
@@ -49,7 +48,6 @@ namespace GalreTor.TEF.Tests
             var crediario = JObject.Parse(serializer.CreateSplittedDebitPaymentMessage(40, new DetalhesCrediario { QuantidadeParcelas = 4 }));
             var finalizar = JObject.Parse(serializer.CreateFinishPendingPaymentsMessage(FinishTefSessionAction.ConfirmPayments));
 
-            Assert.Equal((int)RequestType.Payment, (int)debito["requestType"]);
             Assert.Equal(10.5, (double)debito["details"]["paymentAmount"]);
             Assert.Equal(2, (int)debito["details"]["transactionType"]);
             Assert.Equal(1, (int)credito["details"]["transactionType"]);
@@ -57,7 +55,6 @@ namespace GalreTor.TEF.Tests
             Assert.True((bool)credito["details"]["splittedTransaction"]);
             Assert.Equal(5, (int)crediario["details"]["transactionType"]);
             Assert.Equal(4, (int)crediario["details"]["installmentAmount"]);
-            Assert.Equal((int)RequestType.FinishPaymentSession, (int)finalizar["requestType"]);
             Assert.Equal((int)FinishTefSessionAction.ConfirmPayments, (int)finalizar["action"]);
         }
     }

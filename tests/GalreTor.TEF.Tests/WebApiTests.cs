@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using GalreTor.TEF.WebApi;
@@ -175,6 +176,8 @@ namespace GalreTor.TEF.Tests
             hub.InvokeAsync("Cancelar", (string)aprovada["aprovada"]["numeroControle"], (string)lancamento["codigoLancamento"], "7").Wait();
             var cancelamento = finaliza.Take(new CancellationTokenSource(15000).Token);
             Assert.Equal(0, (int)cancelamento["codigo"]);
+            Assert.NotEqual((string)aprovada["aprovada"]["numeroControle"], (string)cancelamento["aprovada"]["numeroControle"]);
+            Assert.Contains("CANCELAMENTO", (string)cancelamento["aprovada"]["cupomCliente"]);
             Assert.Equal(2, (int)cancelamento["result"]["lancamento"]["codigoSituacaoTef"]);
             hub.StopAsync().Wait();
         }
@@ -183,29 +186,36 @@ namespace GalreTor.TEF.Tests
         public void Hub_tef_sem_CodigoEstacao_nao_fica_conectado()
         {
             var hub = Hub("");
-            var fechada = new TaskCompletionSource<bool>();
-            hub.Closed += e => { fechada.TrySetResult(true); return Task.CompletedTask; };
-            bool recusada;
-            try
-            {
-                hub.StartAsync().Wait();
-                recusada = fechada.Task.Wait(10000);
-            }
-            catch (AggregateException)
-            {
-                recusada = true;
-            }
-            Assert.True(recusada);
+            var fechada = new TaskCompletionSource<Exception>();
+            hub.Closed += e => { fechada.TrySetResult(e); return Task.CompletedTask; };
+            hub.StartAsync().Wait();
+            Assert.True(fechada.Task.Wait(10000));
+            Assert.Equal("The server closed the connection with the following error: Connection closed with an error.", fechada.Task.Result.Message);
         }
 
         [Fact]
         public void Menu_da_bandeja_mostra_e_esconde_o_console()
         {
-            foreach (var nome in new[] { "MnuHideConsole_Click", "MnuShowConsole_Click" })
-            {
-                typeof(Program).GetMethod(nome, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, EventArgs.Empty });
-            }
+            ShowWindow((IntPtr)1, SW_SHOW);
+            Clicar("MnuHideConsole_Click");
+            Assert.Equal(0, ShowWindow((IntPtr)1, SW_HIDE));
+            Clicar("MnuShowConsole_Click");
+            Assert.Equal(1, ShowWindow((IntPtr)1, SW_SHOW));
             Program.Hide();
+            Assert.Equal(0, ShowWindow((IntPtr)1, SW_SHOW));
+        }
+
+        /// <summary>
+        /// ShowWindow of the Win32Console stand-in that the program calls: it returns the state before.
+        /// </summary>
+        [DllImport("libwin32console.so")]
+        private static extern int ShowWindow(IntPtr janela, int comando);
+
+        private const int SW_HIDE = 0, SW_SHOW = 5;
+
+        private static void Clicar(string manipulador)
+        {
+            typeof(Program).GetMethod(manipulador, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, EventArgs.Empty });
         }
     }
 }
