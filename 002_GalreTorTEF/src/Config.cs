@@ -69,10 +69,10 @@ namespace GalreTor.TEF {
             {
                 string file = Environment.CurrentDirectory + @"\ultima";
                 JsonSerializer serializer = new JsonSerializer();
-                StreamReader sw = File.OpenText(file);
-                Resposta resposta = JsonConvert.DeserializeObject<Resposta>(sw.ReadToEnd());
-                sw.Close();
-                return resposta;
+                using (StreamReader sw = File.OpenText(file))
+                {
+                    return JsonConvert.DeserializeObject<Resposta>(sw.ReadToEnd());
+                }
             }
             catch(FileNotFoundException e) {
                 return null;
@@ -88,10 +88,10 @@ namespace GalreTor.TEF {
         {
             string file = Environment.CurrentDirectory + @"\config.xml";
             XmlSerializer serializer = new XmlSerializer(typeof(TefConfiguracao));
-            StreamWriter sw = File.CreateText(file);
-            serializer.Serialize(sw, configData);
-            sw.Flush();
-            sw.Close();
+            using (StreamWriter sw = File.CreateText(file))
+            {
+                serializer.Serialize(sw, configData);
+            }
         }
                 
         /// <summary>
@@ -125,11 +125,12 @@ namespace GalreTor.TEF {
                 config.ChaveAutenticacao = ConfigurationManager.AppSettings["ChaveAutenticacao"];
                 HelpConfig.Serialize(config);
             }
-            sw = File.OpenText(Environment.CurrentDirectory + @"\config.xml");
-            TefConfiguracao configuration = (TefConfiguracao)serializer.Deserialize(sw);
-            configuration.ChaveAutenticacao = ConfigurationManager.AppSettings["ChaveAutenticacao"];
-            sw.Close();
-            return configuration;
+            using (sw = File.OpenText(Environment.CurrentDirectory + @"\config.xml"))
+            {
+                TefConfiguracao configuration = (TefConfiguracao)serializer.Deserialize(sw);
+                configuration.ChaveAutenticacao = ConfigurationManager.AppSettings["ChaveAutenticacao"];
+                return configuration;
+            }
         }
 
         /// <summary>

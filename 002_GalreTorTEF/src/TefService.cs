@@ -244,6 +244,7 @@ namespace GalreTor.TEF
                     };
                 }
                 Resposta.Result.Lancamento = controller.FirstOrDefault();
+                HelpConfig.JsonSerialize(Resposta);
             }
             return controller;
         }
@@ -251,13 +252,13 @@ namespace GalreTor.TEF
 
         public Resposta Cancelar(string numeroControle, string codigoLancamento, string caixaResumo)
         {
+            Log("[Inicio] metodo Cancelar", log4net.Core.Level.Info);
+            if (Processando)
+            {
+                return UltimaRespota;
+            }
             try
             {
-                Log("[Inicio] metodo Cancelar", log4net.Core.Level.Info);
-                if (Processando)
-                {
-                    return UltimaRespota;
-                }
                 Processando = true;
                 var r = Concret.Cancelar(numeroControle, codigoLancamento, caixaResumo);
                 Processando = false;
@@ -358,14 +359,14 @@ namespace GalreTor.TEF
 
         public Resposta Comprovante(string numeroControle)
         {
+            Log("[Inicio] metodo Comprovante", log4net.Core.Level.Info);
+            if (Processando)
+            {
+                return UltimaRespota;
+            }
+
             try
             {
-                Log("[Inicio] metodo Comprovante", log4net.Core.Level.Info);
-                if (Processando)
-                {
-                    return UltimaRespota;
-                }
-
                 Processando = true;
 
                 var r = Concret.Comprovante(numeroControle);

@@ -16,6 +16,8 @@ namespace GalreTor.TEF
 {
     public class Startup
     {
+        public static readonly string[] OrigensPermitidas = System.Configuration.ConfigurationManager.AppSettings["OrigensPermitidas"].Split(',');
+
         public Startup(Microsoft.Extensions.Configuration.IConfiguration configuration)
         {
             Configuration = configuration;
@@ -57,7 +59,7 @@ namespace GalreTor.TEF
                 {
                     builder.AllowAnyMethod()
                     .AllowAnyHeader()
-                    .SetIsOriginAllowed(_ => true)
+                    .WithOrigins(OrigensPermitidas)
                     .AllowCredentials();
                 });
             });

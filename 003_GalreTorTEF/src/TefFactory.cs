@@ -52,10 +52,10 @@ namespace GalreTor.TEF
             XmlSerializer writer =
               new XmlSerializer(typeof(TefConfiguracao));
 
-            var file = File.CreateText(Environment.CurrentDirectory + "\\config.xml");
-            writer.Serialize(file, configData);
-            file.Flush();
-            file.Close();
+            using (var file = File.CreateText(Environment.CurrentDirectory + "\\config.xml"))
+            {
+                writer.Serialize(file, configData);
+            }
         }
 
         public static TefConfiguracao Deserialize()
@@ -63,13 +63,12 @@ namespace GalreTor.TEF
             XmlSerializer reader =
                 new XmlSerializer(typeof(TefConfiguracao));
 
-            StreamReader file = File.OpenText(Environment.CurrentDirectory + "\\config.xml");
-           
-            var config = (TefConfiguracao)reader.Deserialize(file);
-            config.ChaveAutenticacao = ConfigurationManager.AppSettings["ChaveAutenticacao"];
-            file.Close();
-
-            return config;
+            using (StreamReader file = File.OpenText(Environment.CurrentDirectory + "\\config.xml"))
+            {
+                var config = (TefConfiguracao)reader.Deserialize(file);
+                config.ChaveAutenticacao = ConfigurationManager.AppSettings["ChaveAutenticacao"];
+                return config;
+            }
         }
 
     }

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
+using NamedPipeWrapper;
 using Norlavik.Gp.Api.Com;
 using Norlavik.Gp.Api.Com.Model;
+using Norlavik.Gp.Api.Com.NamedPipe;
 using Xunit;
 using static GalreTor.TEF.Tests.Ambiente;
 
@@ -186,14 +189,44 @@ namespace GalreTor.TEF.Tests
         }
 
         [Fact]
-        public void Sem_gerenciador_o_cliente_responde_que_ele_esta_iniciando()
+        public void Sem_gerenciador_e_sem_o_executavel_para_inicia_lo_o_cliente_responde_erro_de_conexao()
         {
             this.ambiente.ReiniciarGerenciador(() =>
             {
                 var cliente = new ClienteNorlavik();
-                Assert.Equal((int)ResponseCode.NorlavikGpPlusInitializing, cliente.AutenticarPdv(CNPJ, 1, CHAVE));
+                Assert.Equal((int)ResponseCode.NamedPipeConnectionError, cliente.AutenticarPdv(CNPJ, 1, CHAVE));
             });
             Assert.Equal((int)ResponseCode.Success, ClienteAutenticado().AutenticarPdv(CNPJ, 1, CHAVE));
+        }
+
+        [Fact]
+        public void Resposta_que_chega_antes_do_fim_da_escrita_nao_se_perde()
+        {
+            var handler = new ServerMessageHandler(new PipeQueRespondeNaEscrita(), new ResponseSerializer());
+            var autenticacao = Task.Run(() => handler.WriteAndWaitResult("{}"));
+            Assert.True(autenticacao.Wait(5000));
+            Assert.True(Assert.IsType<AuthenticationResponse>(autenticacao.Result).IsAuthenticated);
+        }
+
+        /// <summary>
+        /// A pipe whose server replies before PushMessage returns, as a fast payment manager can.
+        /// </summary>
+        private class PipeQueRespondeNaEscrita : INamedPipeClient
+        {
+            public event EventHandler<ServerMessageEventArgs> ServerMessage;
+            public event ConnectionEventHandler<string, string> Disconnected;
+            public event PipeExceptionEventHandler Error;
+
+            public void Start() { }
+
+            public void Stop() { }
+
+            public void PushMessage(string message)
+            {
+                this.ServerMessage(this, new ServerMessageEventArgs("{\"responseType\":5,\"details\":{\"IsAuthenticated\":true}}"));
+            }
+
+            public void WaitForConnection(int milliSecondsTimeOut) { }
         }
     }
 }

@@ -80,6 +80,10 @@ namespace GalreTor.TEF.Tests
             var recebimento = Task.Run(() => Receber(service, 300, 3));
             SpinWait.SpinUntil(() => service.UltimaRespota?.RespostaRequerida == true, 10000);
             Assert.Contains("EM 3X", service.UltimaRespota.Mensagem);
+            service.Cancelar("0", "0", CAIXA);
+            Assert.True(service.Processando);
+            service.Comprovante("0");
+            Assert.True(service.Processando);
             Assert.Equal(0, service.ResolverParametro("1").Codigo);
             var aprovada = recebimento.Result;
 

@@ -92,9 +92,9 @@ namespace GalreTor.TEF.Tests
             return this.http.PostAsync(rota, new FormUrlEncodedContent(valores)).Result;
         }
 
-        private static HubConnection Hub(string consulta)
+        private static HubConnection Hub(string consulta, string origem = null)
         {
-            return new HubConnectionBuilder().WithUrl(Programa.URL + "tef" + consulta, o => o.Headers["Origin"] = TAGONE.Replace("/odata/", "")).Build();
+            return new HubConnectionBuilder().WithUrl(Programa.URL + "tef" + consulta, o => o.Headers["Origin"] = origem ?? TAGONE.Replace("/odata/", "")).Build();
         }
 
         [Fact]
@@ -119,6 +119,16 @@ namespace GalreTor.TEF.Tests
             var gravada = this.Postar("api/TefConfiguracao", "CNPJ", CNPJ, "PDV", "1", "SenhaAdministrador", SENHA, "ChaveAutenticacao", CHAVE, "TagOneUrl", TAGONE, "CodigoEstacao", "9");
             Assert.True(gravada.IsSuccessStatusCode);
             Assert.Equal(9, (int)JObject.Parse(this.Ler(this.http.GetAsync("api/TefConfiguracao").Result))["codigoEstacao"]);
+
+            Func<string, HttpResponseMessage> preflight = origem =>
+            {
+                var pedido = new HttpRequestMessage(HttpMethod.Options, "api/TefConfiguracao");
+                pedido.Headers.Add("Origin", origem);
+                pedido.Headers.Add("Access-Control-Request-Method", "POST");
+                return this.http.SendAsync(pedido).Result;
+            };
+            Assert.Equal(new[] { TAGONE.Replace("/odata/", "") }, preflight(TAGONE.Replace("/odata/", "")).Headers.GetValues("Access-Control-Allow-Origin"));
+            Assert.False(preflight("http://localhost:5999").Headers.Contains("Access-Control-Allow-Origin"));
         }
 
         [Fact]
@@ -134,7 +144,7 @@ namespace GalreTor.TEF.Tests
             Assert.Contains("EM 2X", (string)this.Status()["mensagem"]);
             Assert.True(this.Postar("api/TefService/ResponderParametro?value=1").IsSuccessStatusCode);
 
-            var aprovada = JObject.Parse(this.Ler(transacao.Result))["result"];
+            var aprovada = JObject.Parse(this.Ler(transacao.Result));
             Assert.Equal(0, (int)aprovada["codigo"]);
             var controle = (string)aprovada["aprovada"]["numeroControle"];
             Assert.Equal(controle, (string)JObject.Parse(this.Ler(this.Postar("api/TefService/FinalizaPagamento?confirma=true")))["aprovada"]["numeroControle"]);
@@ -183,14 +193,16 @@ namespace GalreTor.TEF.Tests
         }
 
         [Fact]
-        public void Hub_tef_sem_CodigoEstacao_nao_fica_conectado()
+        public void Hub_tef_sem_CodigoEstacao_ou_de_outra_origem_nao_fica_conectado()
         {
-            var hub = Hub("");
-            var fechada = new TaskCompletionSource<Exception>();
-            hub.Closed += e => { fechada.TrySetResult(e); return Task.CompletedTask; };
-            hub.StartAsync().Wait();
-            Assert.True(fechada.Task.Wait(10000));
-            Assert.Equal("The server closed the connection with the following error: Connection closed with an error.", fechada.Task.Result.Message);
+            foreach (var hub in new[] { Hub(""), Hub("?CodigoEstacao=7", "http://localhost:5999") })
+            {
+                var fechada = new TaskCompletionSource<Exception>();
+                hub.Closed += e => { fechada.TrySetResult(e); return Task.CompletedTask; };
+                hub.StartAsync().Wait();
+                Assert.True(fechada.Task.Wait(10000));
+                Assert.Equal("The server closed the connection with the following error: Connection closed with an error.", fechada.Task.Result.Message);
+            }
         }
 
         [Fact]

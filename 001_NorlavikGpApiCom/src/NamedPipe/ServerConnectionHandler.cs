@@ -66,10 +66,11 @@ namespace Norlavik.Gp.Api.Com.NamedPipe
 
             var process = new ProcessWrapper();
             if (!process.NorlavikGPIsWorking()) {
-                StartNorlavikGpPlus(Environment.Is64BitOperatingSystem ? PATH_GP_64BITS : PATH_GP_32BITS);
                 // Starting the process does not wait for its pipe; the caller gets an initializing
-                // code and must call again later.
-                return ResponseCode.NorlavikGpPlusInitializing;
+                // code and must call again later, or a connection error when it could not start.
+                return StartNorlavikGpPlus(Environment.Is64BitOperatingSystem ? PATH_GP_64BITS : PATH_GP_32BITS)
+                    ? ResponseCode.NorlavikGpPlusInitializing
+                    : ResponseCode.NamedPipeConnectionError;
             }
             
             // connectedWithServer becomes true only when a server message arrives, not when the
@@ -80,7 +81,7 @@ namespace Norlavik.Gp.Api.Com.NamedPipe
             return ResponseCode.Success;
         }
 
-        private static void StartNorlavikGpPlus(String pathNorlavikGpExe)
+        private static bool StartNorlavikGpPlus(String pathNorlavikGpExe)
         {
             try {
                 var norlavikGpPlus = new ProcessStartInfo {
@@ -89,9 +90,11 @@ namespace Norlavik.Gp.Api.Com.NamedPipe
                     WorkingDirectory = Path.GetDirectoryName(pathNorlavikGpExe)
                 };
                 Process.Start(norlavikGpPlus);
+                return true;
             }
             catch (Exception ex) {
                 Logger.Instance.Error(ex);
+                return false;
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR;
 
@@ -8,6 +9,11 @@ namespace GalreTor.TEF.WebApi
         public override Task OnConnectedAsync()
         {
             var origin = Context.GetHttpContext();
+
+            if (!Startup.OrigensPermitidas.Contains(origin.Request.Headers["Origin"].ToString()))
+            {
+                throw new HubException("Origem não permitida");
+            }
 
             TefFactory.Service.Configuracao.TagOneUrl = origin.Request.Headers["Origin"].ToString();
             TefFactory.Service.Configuracao.TagOneUrl += "/odata/";

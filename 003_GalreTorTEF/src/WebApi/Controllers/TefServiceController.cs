@@ -49,9 +49,9 @@ namespace GalreTor.TEF.WebApi.Controllers
         /// Recebe uma transação de pagamento
         /// </summary>
         [HttpPost("Transacao")]
-        public IActionResult Transacao(Pagamento pagamento)
+        public async Task<IActionResult> Transacao(Pagamento pagamento)
         {
-            return Ok(Task.Run(()=> TefFactory.Service.Receber(pagamento)));          
+            return Ok(await Task.Run(()=> TefFactory.Service.Receber(pagamento)));          
         }
 
 
