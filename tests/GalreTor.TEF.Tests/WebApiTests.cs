@@ -127,7 +127,8 @@ namespace GalreTor.TEF.Tests
                 pedido.Headers.Add("Access-Control-Request-Method", "POST");
                 return this.http.SendAsync(pedido).Result;
             };
-            Assert.Equal(new[] { TAGONE.Replace("/odata/", "") }, preflight(TAGONE.Replace("/odata/", "")).Headers.GetValues("Access-Control-Allow-Origin"));
+            var backOffice = TAGONE.Replace("/odata/", "");
+            Assert.Equal(new[] { backOffice }, preflight(backOffice).Headers.GetValues("Access-Control-Allow-Origin"));
             Assert.False(preflight("http://localhost:5999").Headers.Contains("Access-Control-Allow-Origin"));
         }
 
