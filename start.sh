@@ -7,5 +7,5 @@ bash build.sh
 stubs/NorlavikGpPlus/bin/Debug/net10.0/NorlavikGpPlus < /dev/null &
 stubs/TagOne/bin/Debug/net10.0/TagOne &
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
-cd 003_GalreTorTEF/bin/Debug/net48
+cd GalreTor.TEF.WebApi/bin/Debug/net48
 MONO_IOMAP=all xvfb-run -a mono GalreTor.TEF.WebApi.exe

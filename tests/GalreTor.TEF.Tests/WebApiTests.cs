@@ -23,7 +23,7 @@ namespace GalreTor.TEF.Tests
     public sealed class Programa : IDisposable
     {
         public const string URL = "http://localhost:5010/";
-        private static readonly string Saida = Path.Combine(Raiz, "003_GalreTorTEF", "bin", "Debug", "net48");
+        private static readonly string Saida = Path.Combine(Raiz, "GalreTor.TEF.WebApi", "bin", "Debug", "net48");
         private readonly Process processo;
 
         public Programa()
