@@ -68,10 +68,9 @@ namespace GalreTor.TEF {
             try
             {
                 string file = Environment.CurrentDirectory + @"\ultima";
-                JsonSerializer serializer = new JsonSerializer();
-                using (StreamReader sw = File.OpenText(file))
+                using (StreamReader reader = File.OpenText(file))
                 {
-                    return JsonConvert.DeserializeObject<Resposta>(sw.ReadToEnd());
+                    return JsonConvert.DeserializeObject<Resposta>(reader.ReadToEnd());
                 }
             }
             catch(FileNotFoundException e) {
@@ -101,7 +100,6 @@ namespace GalreTor.TEF {
         public static TefConfiguracao Deserialize()
         {
             XmlSerializer serializer = new XmlSerializer(typeof(TefConfiguracao));
-            StreamReader sw;
             if (!File.Exists(Environment.CurrentDirectory + @"\config.xml"))
             {
                 // Single spaces are placeholders that the console answers replace.
@@ -125,9 +123,9 @@ namespace GalreTor.TEF {
                 config.ChaveAutenticacao = ConfigurationManager.AppSettings["ChaveAutenticacao"];
                 HelpConfig.Serialize(config);
             }
-            using (sw = File.OpenText(Environment.CurrentDirectory + @"\config.xml"))
+            using (StreamReader reader = File.OpenText(Environment.CurrentDirectory + @"\config.xml"))
             {
-                TefConfiguracao configuration = (TefConfiguracao)serializer.Deserialize(sw);
+                TefConfiguracao configuration = (TefConfiguracao)serializer.Deserialize(reader);
                 configuration.ChaveAutenticacao = ConfigurationManager.AppSettings["ChaveAutenticacao"];
                 return configuration;
             }
@@ -185,7 +183,7 @@ namespace GalreTor.TEF {
         public bool Iniciado { get; internal set; }
         public override string ToString()
         {
-            return string.Format("Código: {0}{2}{1}", Codigo, Mensagem, Environment.NewLine); ;
+            return string.Format("Código: {0}{2}{1}", Codigo, Mensagem, Environment.NewLine);
         }
     }
 

@@ -58,13 +58,13 @@ namespace GalreTor.TEF
         }
 
         /// <summary>
-        /// A copy of the last answer of an operation becomes the service's UltimaRespota, which
+        /// A copy of the last answer of an operation becomes the service's UltimaResposta, which
         /// TefService then reports and records; its getter puts the persisted approval in that
         /// copy, so the answer returned keeps its own approval.
         /// </summary>
         protected Resposta Concluir(Resposta resposta)
         {
-            this.Base.UltimaRespota = new Resposta
+            this.Base.UltimaResposta = new Resposta
             {
                 Codigo = resposta.Codigo,
                 Mensagem = resposta.Mensagem,

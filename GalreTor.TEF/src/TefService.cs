@@ -16,7 +16,7 @@ namespace GalreTor.TEF
         protected ITefService Concret { get; set; }
           
 
-        public Resposta UltimaRespota
+        public Resposta UltimaResposta
         {
             get
             {
@@ -138,7 +138,7 @@ namespace GalreTor.TEF
                 // second one.
                 if (Processando)
                 {
-                    return UltimaRespota;
+                    return UltimaResposta;
                 }
 
                 Processando = true;
@@ -166,8 +166,7 @@ namespace GalreTor.TEF
         {
             // This returns the version of the assembly that contains this service, not the
             // provider's version.
-            var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-            return version.ToString();
+            return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
 
         public virtual Resposta Receber(Pagamento pagamento)
@@ -185,7 +184,7 @@ namespace GalreTor.TEF
 
                 if (Processando)
                 {
-                    return UltimaRespota;
+                    return UltimaResposta;
                 }
 
                 // Respostas is cleared so that Finally records only this payment's response.
@@ -196,9 +195,9 @@ namespace GalreTor.TEF
                 var ret = Concret.Receber(pagamento);
                 Processando = false;
                 Finally();
-                Log(UltimaRespota, log4net.Core.Level.Info);
+                Log(UltimaResposta, log4net.Core.Level.Info);
                 Log("[Fim] metodo Receber", log4net.Core.Level.Info);
-                Concret.progress.Report(UltimaRespota);
+                Concret.progress.Report(UltimaResposta);
 
                 return ret;
             }
@@ -214,11 +213,11 @@ namespace GalreTor.TEF
 
         public Lancamento[] GetPendente(string CodigoCaixaResumo)
         {
-            var TagOne = new ApiTefClient(Configuracao.TagOneUrl);
-            Lancamento[] controller = TagOne.GetPendente(CodigoCaixaResumo);
+            var tagOne = new ApiTefClient(Configuracao.TagOneUrl);
+            Lancamento[] lancamentos = tagOne.GetPendente(CodigoCaixaResumo);
             // A null result also clears the persisted response. An empty array stores a null
             // Lancamento, because FirstOrDefault returns null.
-            if (controller == null)
+            if (lancamentos == null)
             {
                 Resposta = null;
             }
@@ -229,7 +228,7 @@ namespace GalreTor.TEF
                     Result = new CustomResult()
                     {
                         Sucesso = true,
-                        Lancamento = controller.FirstOrDefault()
+                        Lancamento = lancamentos.FirstOrDefault()
                     }
                 };
             }
@@ -243,10 +242,10 @@ namespace GalreTor.TEF
                         Sucesso = true
                     };
                 }
-                Resposta.Result.Lancamento = controller.FirstOrDefault();
+                Resposta.Result.Lancamento = lancamentos.FirstOrDefault();
                 HelpConfig.JsonSerialize(Resposta);
             }
-            return controller;
+            return lancamentos;
         }
 
 
@@ -255,7 +254,7 @@ namespace GalreTor.TEF
             Log("[Inicio] metodo Cancelar", log4net.Core.Level.Info);
             if (Processando)
             {
-                return UltimaRespota;
+                return UltimaResposta;
             }
             try
             {
@@ -263,9 +262,9 @@ namespace GalreTor.TEF
                 var r = Concret.Cancelar(numeroControle, codigoLancamento, caixaResumo);
                 Processando = false;
                 Finally();
-                Log(UltimaRespota, log4net.Core.Level.Info);
+                Log(UltimaResposta, log4net.Core.Level.Info);
                 Log("[Fim] metodo Cancelar", log4net.Core.Level.Info);
-                Concret.progress.Report(UltimaRespota);
+                Concret.progress.Report(UltimaResposta);
                 return r;
             }
             catch (Exception ex)
@@ -300,8 +299,7 @@ namespace GalreTor.TEF
 
                 // Last() throws when Respostas is empty. The finally block still clears it and
                 // releases Processando.
-                var val = Respostas.Last().Value;
-                return val;
+                return Respostas.Last().Value;
             }
             finally
             {
@@ -313,10 +311,10 @@ namespace GalreTor.TEF
 
         public virtual void Report(Resposta resposta)
         {
-            // The response is stored before it is reported, so progress readers and UltimaRespota
+            // The response is stored before it is reported, so progress readers and UltimaResposta
             // see the same object.
-            UltimaRespota = resposta;
-            Concret.progress.Report(UltimaRespota);
+            UltimaResposta = resposta;
+            Concret.progress.Report(UltimaResposta);
         }
 
         public void Log(object mensagem, log4net.Core.Level level, Exception ex = null)
@@ -340,7 +338,7 @@ namespace GalreTor.TEF
             // Processando is cleared either way.
             if (Autenticado && Iniciado)
             {
-                var r = UltimaRespota;
+                var r = UltimaResposta;
                 Respostas.Clear();
                 // Adding 1 to a string key concatenates, so a Key of "23" is stored as "123". The
                 // dictionary is cleared first, so it only ever holds this one entry, which
@@ -362,7 +360,7 @@ namespace GalreTor.TEF
             Log("[Inicio] metodo Comprovante", log4net.Core.Level.Info);
             if (Processando)
             {
-                return UltimaRespota;
+                return UltimaResposta;
             }
 
             try

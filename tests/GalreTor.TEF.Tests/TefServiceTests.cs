@@ -64,7 +64,7 @@ namespace GalreTor.TEF.Tests
             Assert.Contains(this.relatorio, r => r.Mensagem == "DIGITE A SENHA");
             Assert.Equal(aprovada.Aprovada.NumeroControle, aprovada.Result.Lancamento.TefControle);
             Assert.Equal(12.34m, aprovada.Result.Lancamento.ValorLancamento);
-            Assert.Same(aprovada.Aprovada, service.UltimaRespota.Aprovada);
+            Assert.Same(aprovada.Aprovada, service.UltimaResposta.Aprovada);
 
             Assert.Same(aprovada.Aprovada, service.ResolverPagamento(true).Aprovada);
             Assert.Contains(Pendentes(service), l => l.CodigoLancamento == aprovada.Result.Lancamento.CodigoLancamento);
@@ -78,8 +78,8 @@ namespace GalreTor.TEF.Tests
         {
             var service = this.Criar();
             var recebimento = Task.Run(() => Receber(service, 300, 3));
-            SpinWait.SpinUntil(() => service.UltimaRespota?.RespostaRequerida == true, 10000);
-            Assert.Contains("EM 3X", service.UltimaRespota.Mensagem);
+            SpinWait.SpinUntil(() => service.UltimaResposta?.RespostaRequerida == true, 10000);
+            Assert.Contains("EM 3X", service.UltimaResposta.Mensagem);
             service.Cancelar("0", "0", CAIXA);
             Assert.True(service.Processando);
             service.Comprovante("0");
@@ -119,7 +119,7 @@ namespace GalreTor.TEF.Tests
             Receber(service, 5);
             service.ResolverPagamento(true);
             var recebimento = Task.Run(() => Receber(service, 10, 2));
-            SpinWait.SpinUntil(() => service.UltimaRespota?.RespostaRequerida == true, 10000);
+            SpinWait.SpinUntil(() => service.UltimaResposta?.RespostaRequerida == true, 10000);
             service.ResolverParametro("2");
             Assert.Equal(8, recebimento.Result.Codigo);
             Assert.Equal("OPERAÇÃO CANCELADA", recebimento.Result.Mensagem);

@@ -8,17 +8,17 @@ namespace GalreTor.TEF.WebApi
     {
         public override Task OnConnectedAsync()
         {
-            var origin = Context.GetHttpContext();
+            var httpContext = Context.GetHttpContext();
 
-            if (!Startup.OrigensPermitidas.Contains(origin.Request.Headers["Origin"].ToString()))
+            if (!Startup.OrigensPermitidas.Contains(httpContext.Request.Headers["Origin"].ToString()))
             {
                 throw new HubException("Origem não permitida");
             }
 
-            TefFactory.Service.Configuracao.TagOneUrl = origin.Request.Headers["Origin"].ToString();
+            TefFactory.Service.Configuracao.TagOneUrl = httpContext.Request.Headers["Origin"].ToString();
             TefFactory.Service.Configuracao.TagOneUrl += "/odata/";
 
-            string caixa = origin.Request.Query["CodigoEstacao"].ToString();
+            string caixa = httpContext.Request.Query["CodigoEstacao"].ToString();
             TefFactory.Service.Configuracao.CodigoEstacao = int.Parse(caixa);
             
             Clients.All.SendAsync("version", TefFactory.Service.Versao());

@@ -105,7 +105,7 @@ namespace GalreTor.TEFNorlavik
                 }
 
                 var requisicao = iteracao as RequisicaoParametro;
-                var passo = this.Resultado(0, requisicao != null ? requisicao.Texto : (iteracao as Mensagem)?.Texto);
+                var passo = this.Resultado((int)ResponseCode.Success, requisicao != null ? requisicao.Texto : (iteracao as Mensagem)?.Texto);
                 passo.RespostaRequerida = requisicao != null;
                 passo.Processando = true;
                 if (passo.Key != ultimoPasso)

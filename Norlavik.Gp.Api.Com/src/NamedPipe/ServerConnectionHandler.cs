@@ -20,8 +20,8 @@ namespace Norlavik.Gp.Api.Com.NamedPipe
         private static readonly String PATH_GP_32BITS = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\NORLAVIK\NorlavikGpPlus\NorlavikGpPlus.exe";
         private static readonly String PATH_GP_64BITS = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\NORLAVIK\NorlavikGpPlus\NorlavikGpPlus.exe";
 
-        private int SERVER_CONNECTION_RETRIES = 3;
-        private int WAIT_SERVER_CONNECTION_TIMEOUT = 5000;
+        private const int SERVER_CONNECTION_RETRIES = 3;
+        private const int WAIT_SERVER_CONNECTION_TIMEOUT = 5000;
 
         private bool connectedWithServer;
         private bool connectionError;

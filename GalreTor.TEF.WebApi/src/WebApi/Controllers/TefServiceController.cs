@@ -83,7 +83,7 @@ namespace GalreTor.TEF.WebApi.Controllers
         {
             try
             {
-                return Ok(TefFactory.Service.UltimaRespota);
+                return Ok(TefFactory.Service.UltimaResposta);
             }
             catch (ExceptionRetornoOperacao ex)
             {
@@ -103,8 +103,7 @@ namespace GalreTor.TEF.WebApi.Controllers
         {
             try
             {
-                var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                return Ok(version);
+                return Ok(Assembly.GetExecutingAssembly().GetName().Version.ToString());
             }
             catch (ExceptionRetornoOperacao ex)
             {
