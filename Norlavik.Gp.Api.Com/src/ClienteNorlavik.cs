@@ -45,9 +45,6 @@ namespace Norlavik.Gp.Api.Com
             this.ConfigurePipeClient();
         }
 
-        private static readonly string PATH_GP_32BITS = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\NORLAVIK\NorlavikGpPlus\NorlavikGpPlus.exe";
-        private static readonly string PATH_GP_64BITS = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\NORLAVIK\NorlavikGpPlus\NorlavikGpPlus.exe";
-
         private void OnConnectionError(Exception exception)
         {
             this.pipeClient = new NamedPipeClientWrapper(PIPE_SERVER_NAME);
