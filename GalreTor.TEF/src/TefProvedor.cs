@@ -96,6 +96,18 @@ namespace GalreTor.TEF
         }
 
         /// <summary>
+        /// Once the provider voided the payment, cancels its lancamento in the back office.
+        /// </summary>
+        protected Resposta ConcluirCancelamento(Resposta resposta, string codigoLancamento, string caixaResumo)
+        {
+            if (resposta.Aprovada != null)
+            {
+                resposta.Result = new ApiTefClient(this.Configuracao.TagOneUrl).CancelarTef(codigoLancamento, caixaResumo);
+            }
+            return this.Concluir(resposta);
+        }
+
+        /// <summary>
         /// Posts the approved payment to the back office and keeps it as the last approval.
         /// </summary>
         protected Resposta Aprovar(Pagamento pagamento, RespostaOperacaoAprovada aprovada, string mensagem)

@@ -9,13 +9,14 @@ namespace GalreTor.TEF.WebApi
         public override Task OnConnectedAsync()
         {
             var httpContext = Context.GetHttpContext();
+            var origem = httpContext.Request.Headers["Origin"].ToString();
 
-            if (!Startup.OrigensPermitidas.Contains(httpContext.Request.Headers["Origin"].ToString()))
+            if (!Startup.OrigensPermitidas.Contains(origem))
             {
                 throw new HubException("Origem não permitida");
             }
 
-            TefFactory.Service.Configuracao.TagOneUrl = httpContext.Request.Headers["Origin"].ToString();
+            TefFactory.Service.Configuracao.TagOneUrl = origem;
             TefFactory.Service.Configuracao.TagOneUrl += "/odata/";
 
             string caixa = httpContext.Request.Query["CodigoEstacao"].ToString();

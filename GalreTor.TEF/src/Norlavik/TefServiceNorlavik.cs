@@ -59,11 +59,7 @@ namespace GalreTor.TEFNorlavik
         {
             var codigo = this.cliente.CancelarPagamento(this.Configuracao.SenhaAdministrador, numeroControle);
             var resposta = codigo == (int)ResponseCode.Success ? this.Finalizar(this.Iterar()) : this.Resultado(codigo);
-            if (resposta.Aprovada != null)
-            {
-                resposta.Result = new ApiTefClient(this.Configuracao.TagOneUrl).CancelarTef(codigoLancamento, caixaResumo);
-            }
-            return this.Concluir(resposta);
+            return this.ConcluirCancelamento(resposta, codigoLancamento, caixaResumo);
         }
 
         public override Resposta Comprovante(string numeroControle)

@@ -41,11 +41,7 @@ namespace GalreTor.TEFPagSeguro
         public override Resposta Cancelar(string numeroControle, string codigoLancamento, string caixaResumo)
         {
             var resposta = this.Resultado(this.pinpad.Estornar(numeroControle, out var transacao), transacao);
-            if (resposta.Aprovada != null)
-            {
-                resposta.Result = new ApiTefClient(this.Configuracao.TagOneUrl).CancelarTef(codigoLancamento, caixaResumo);
-            }
-            return this.Concluir(resposta);
+            return this.ConcluirCancelamento(resposta, codigoLancamento, caixaResumo);
         }
 
         public override Resposta Comprovante(string numeroControle)
